@@ -111,17 +111,9 @@ namespace KNmSapmcBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object rRespuesta01;
-                rRespuesta01 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rRespuesta01 == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return rRespuesta01;
-                }
+                // The server may already have applied the delta, so a timeout is reported rather
+                // than retried.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -232,8 +224,8 @@ namespace KNmSapmcBD
             }
             catch (TimeoutException e)
             {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried and is
-                // reported with the inactivity message.
+                // Unlike AS_GetRecords, a timeout here is not retried and is reported with the
+                // inactivity message.
                 throw new COMException(e.GetType().FullName + Message);
 
             }
@@ -653,16 +645,9 @@ namespace KNmSapmcBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-
-                object[] mDataIn1;
-                object[] mDataOut1;
-                int mresultado1;
-
-                mDataIn1 = (object[])pDataIN;
-                mresultado1 = com.EjecutarSQL(mDataIn1, out mDataOut1, out pStError);
-                pDataOUT = mDataOut1;
-                return mresultado1;
+                // The server may already have run the statement, so a timeout is reported rather
+                // than retried.
+                throw new COMException(e.GetType().FullName + "  " + Message);
 
             }
             catch (Exception e)

@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KNmSapmcBD;
 using KNmSapmcServer;
 using Xunit;
@@ -66,6 +69,26 @@ public class KNmSapmcTests : IDisposable
         host = KNmSapmcService.Start(int.Parse(port));
     }
 
+    /// <summary>
+    /// Runs the call with a one-second timeout while the server's database is held for two, so the
+    /// server carries the call out after the caller has timed out; the caller must get the timeout,
+    /// and then logs in again as the message asks.
+    /// </summary>
+    private void TimeOutWhileTheServerIsBusy(Action call)
+    {
+        ((IContextChannel)typeof(KNmSapmc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromSeconds(1);
+        object db = typeof(KNmSapmcService).GetField("Db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        ManualResetEvent held = new ManualResetEvent(false);
+        Task busy = Task.Run(() => { lock (db) { held.Set(); Thread.Sleep(2000); } });
+        held.WaitOne();
+        Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => call()).Message);
+        busy.Wait();
+        Proxy.Set_Appserver("localhost", port);
+        object data;
+        string error;
+        Assert.Equal(0, Login("ana", out data, out error));
+    }
+
     [Fact]
     public void ProgramLogin_answers_the_user_or_the_servers_refusal()
     {
@@ -103,6 +126,9 @@ public class KNmSapmcTests : IDisposable
         object parameters = 2;
         App.AS_Execute(table, "delete from " + table + " where id <= ?", ref parameters, ref ownerData);
         Assert.Equal(new object[] { "3\tEva", "4\tIvan" }, Sql("select * from " + table));
+
+        TimeOutWhileTheServerIsBusy(() => App.AS_ApplyUpdates(table, "5\tAna", -1, out errorCount, ref ownerData));
+        Assert.Equal(new object[] { "1" }, Sql("select count(*) from " + table + " where id = 5"));
     }
 
     [Fact]
@@ -115,6 +141,9 @@ public class KNmSapmcTests : IDisposable
         string error;
         Assert.Equal(1, Proxy.EjecutarSQL(new object[] { "select * from nosuch" }, out output, out error));
         Assert.Contains("nosuch", error);
+
+        TimeOutWhileTheServerIsBusy(() => Sql("insert into " + table + " values (?, ?)", 3, "Eva"));
+        Assert.Equal(new object[] { "1" }, Sql("select count(*) from " + table + " where id = 3"));
     }
 
     [Fact]
@@ -184,7 +213,9 @@ public class KNmSapmcTests : IDisposable
         string error;
         Assert.Equal(1, Login("", out data, out error));
         RestartServer();
-        COMException e = Assert.Throws<COMException>(() => Proxy.EjecutarSQL(new object[] { "select 1" }, out data, out error));
+        object parameters = "";
+        int recsOut;
+        COMException e = Assert.Throws<COMException>(() => App.AS_GetRecords(table, -1, out recsOut, 0, "", ref parameters, ref ownerData));
         Assert.Contains("refused", e.Message);
     }
 
