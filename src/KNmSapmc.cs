@@ -97,16 +97,15 @@ namespace KNmSapmcBD
                 // wrapped as a COMException.
                 InicializaServer();
 
-                object rRespuesta01;
-                rRespuesta01 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (rRespuesta01 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return rRespuesta01;
+                    return result;
                 }
             }
             catch (TimeoutException e)
@@ -389,16 +388,16 @@ namespace KNmSapmcBD
             {
                 // A transport failure returns 0 with the error text instead of throwing. The
                 // caller must check p_txtError as well as the result.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
-                return (int)0;
+                return 0;
             }
 
             catch (TimeoutException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
-                return (int)0;
+                return 0;
             }
             catch (Exception e)
             {
@@ -534,8 +533,7 @@ namespace KNmSapmcBD
             try
             {
                 object[] mDatain = (object[])pDataIN;
-                int mGenerarRMT = com.GenerarRMT(mDatain);
-                return mGenerarRMT;
+                return com.GenerarRMT(mDatain);
 
             }
             catch (FaultException e)
@@ -633,14 +631,10 @@ namespace KNmSapmcBD
                 // not an object[] fails the same way on the retry.
                 InicializaServer();
 
-                object[] mDataIn1;
-                object[] mDataOut1;
-                int mresultado1;
-
-                mDataIn1 = (object[])pDataIN;
-                mresultado1 = com.EjecutarSQL(mDataIn1, out mDataOut1, out pStError);
-                pDataOUT = mDataOut1;
-                return mresultado1;
+                mDataIn = (object[])pDataIN;
+                mresultado = com.EjecutarSQL(mDataIn, out mDataOut, out pStError);
+                pDataOUT = mDataOut;
+                return mresultado;
 
             }
             catch (TimeoutException e)
