@@ -139,21 +139,21 @@ namespace KNmSapmcBD
                 Params = "";
             }
 
-            object[] Params2;
+            object[] mParams;
             if (Params is object[] && !(Params is DBNull))
             {
-                Params2 = (object[])Params;
+                mParams = (object[])Params;
             }
             else
             {
-                Params2 = new object[1];
-                Params2[0] = Params;
+                mParams = new object[1];
+                mParams[0] = Params;
 
             };
 
             try
             {
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 // Params is reset to an empty string after a successful call, so the caller never
                 // gets back the array the server may have changed.
                 Params = "";
@@ -167,14 +167,14 @@ namespace KNmSapmcBD
             {
                 InicializaServer();
 
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException e)
             {
                 InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
