@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using KactusDiscovery;
 
 namespace KNmSapmcBD
@@ -149,7 +148,7 @@ namespace KNmSapmcBD
                 mParams = new object[1];
                 mParams[0] = Params;
 
-            };
+            }
 
             try
             {
